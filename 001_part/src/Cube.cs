@@ -24,7 +24,7 @@ namespace LeapCube
             {
                 serialPort.Open();
             }
-            catch (IOException error)
+            catch (Exception error) when (error is IOException || error is UnauthorizedAccessException)
             {
                 Console.WriteLine("Cube not connected. Error:\n" + error);
             }
