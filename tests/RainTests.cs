@@ -61,6 +61,36 @@ public class RainTests
     }
 
     [Fact]
+    public void RainAndTrackingFramesDoNotRunIntoEachOther()
+    {
+        // The timer's rain while the tracking thread redraws the cloud: no throw, and each pushed frame holds it all.
+        using var port = new CubePort();
+        Connect(port);
+        Rain.pullStopper = false;
+        var listener = new LeapListener();
+        Controller hand = Setup.Leap(TwoHands);
+        listener.OnInit(hand);
+        var rain = (Rain) Setup.Get(typeof(LeapListener), "rain", listener);
+        bool tracking = true;
+        var frames = new System.Threading.Thread(() => { while (tracking) listener.OnFrame(hand); });
+        frames.Start();
+        try
+        {
+            for (int i = 0; i < 100000; i++)
+            {
+                rain.water = rain.waterLevel = 0;
+                rain.Raining();
+            }
+        }
+        finally
+        {
+            tracking = false;
+            frames.Join();
+        }
+        Assert.All(port.Frames(), frame => Assert.Equal(0xFF, frame[7 * 8 + 4]));
+    }
+
+    [Fact]
     public void RainFillsTheWaterLevelByLevelThenTheCubeShiftsUp()
     {
         using var port = new CubePort();

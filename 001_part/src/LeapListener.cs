@@ -56,8 +56,11 @@ namespace LeapCube
 
         public override void OnExit(Controller controller)
         {
-            cube.ClearFrameBuffer();
-            cube.CubePushFrameBuffer();
+            lock (cube)
+            {
+                cube.ClearFrameBuffer();
+                cube.CubePushFrameBuffer();
+            }
             timer.Stop();
             timer.Dispose();
             SafeWriteLine("Exited");
@@ -67,31 +70,35 @@ namespace LeapCube
         {
             Frame frame = controller.Frame();
 
-            rain.raincloud.Clear();
-            foreach (Hand hand in frame.Hands)
+            // Rain.Raining draws on the timer's thread
+            lock (cube)
             {
-                x = (byte) Math.Floor((hand.PalmPosition.x - 90) * -0.044444444444444f);
-                y = (byte) Math.Floor((hand.PalmPosition.y + 90 - MainClass.minDistance) * 0.044444444444444f);
-                z = (byte) (1 << (byte) Math.Floor((hand.PalmPosition.z * -1 - 90) * -0.044444444444444f));
-                cube.WriteToFrameBuffer(x, y, z);
-                foreach (Finger finger in hand.Fingers)
+                rain.raincloud.Clear();
+                foreach (Hand hand in frame.Hands)
                 {
-                    x = (byte) Math.Floor((finger.TipPosition.x - 90) * -0.044444444444444f);
-                    y = 7;
-                    z = (byte) (1 << (byte) Math.Floor((finger.TipPosition.z * -1 - 90) * -0.044444444444444f));
-                    // Create rain cloud
-                    if (!Rain.pullStopper)
+                    x = (byte) Math.Floor((hand.PalmPosition.x - 90) * -0.044444444444444f);
+                    y = (byte) Math.Floor((hand.PalmPosition.y + 90 - MainClass.minDistance) * 0.044444444444444f);
+                    z = (byte) (1 << (byte) Math.Floor((hand.PalmPosition.z * -1 - 90) * -0.044444444444444f));
+                    cube.WriteToFrameBuffer(x, y, z);
+                    foreach (Finger finger in hand.Fingers)
                     {
-                        cube.WriteToFrameBuffer(x, y, z);
-                        rain.raincloud.Add(new byte[2] { x, z });
-                    }
-                    else
-                    {
-                        Rain.stopperPulled = true;
+                        x = (byte) Math.Floor((finger.TipPosition.x - 90) * -0.044444444444444f);
+                        y = 7;
+                        z = (byte) (1 << (byte) Math.Floor((finger.TipPosition.z * -1 - 90) * -0.044444444444444f));
+                        // Create rain cloud
+                        if (!Rain.pullStopper)
+                        {
+                            cube.WriteToFrameBuffer(x, y, z);
+                            rain.raincloud.Add(new byte[2] { x, z });
+                        }
+                        else
+                        {
+                            Rain.stopperPulled = true;
+                        }
                     }
                 }
+                cube.CubePushFrameBuffer();
             }
-            cube.CubePushFrameBuffer();
         }
 
     }

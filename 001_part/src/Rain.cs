@@ -44,45 +44,52 @@ namespace LeapCube
         {
             if (canRain) // Do water then bubbles
             {
-                Draw.clearplane_z(7);
-                if (waterLevel <= 6)
+                // LeapListener.OnFrame fills the rain cloud and the frame buffer on the tracking thread
+                lock (MainClass.cube)
                 {
-                    waterLevel = (byte)(water / 32);
-                    Draw.shift(axis.AXIS_Z, -1, waterLevel, 6, true);
-                    if (waterLevel > 0)
+                    Draw.clearplane_z(7);
+                    if (waterLevel <= 6)
                     {
-                        Draw.setplane_z(waterLevel);
-                        for (int i = waterLevel - 1; i >= 0; i--)
+                        waterLevel = (byte)(water / 32);
+                        Draw.shift(axis.AXIS_Z, -1, waterLevel, 6, true);
+                        if (waterLevel > 0)
                         {
-                            Draw.clearplane_z(waterLevel - i - 1);
+                            Draw.setplane_z(waterLevel);
+                            for (int i = waterLevel - 1; i >= 0; i--)
+                            {
+                                Draw.clearplane_z(waterLevel - i - 1);
+                            }
                         }
-                    }
 
-                    // Create rain from hand
-                    if (raincloud.Count > 2)
-                    {
-                        byte[] drop = raincloud[rnd.Next(raincloud.Count)];
-                        iterations++;
-                        if (iterations % 3 == 0)
+                        // Create rain from hand
+                        if (raincloud.Count > 2)
                         {
-                            MainClass.cube.WriteToFrameBuffer(drop[0], 6, drop[1]);
-                            water = (water + 1) % 512;
-                            iterations = 0;
+                            byte[] drop = raincloud[rnd.Next(raincloud.Count)];
+                            iterations++;
+                            if (iterations % 3 == 0)
+                            {
+                                MainClass.cube.WriteToFrameBuffer(drop[0], 6, drop[1]);
+                                water = (water + 1) % 512;
+                                iterations = 0;
+                            }
                         }
                     }
-                }
-                else
-                {
-                    Draw.shift(axis.AXIS_Z, 1, 0, 7, false);
-                    canRain = false;
-                    SetTimer();
+                    else
+                    {
+                        Draw.shift(axis.AXIS_Z, 1, 0, 7, false);
+                        canRain = false;
+                        SetTimer();
+                    }
                 }
             }
             else
             {
                 if (!stopperPulled)
                 {
-                    MakeBubbles(21);
+                    lock (MainClass.cube)
+                    {
+                        MakeBubbles(21);
+                    }
                 }
                 else
                 {
@@ -186,17 +193,20 @@ namespace LeapCube
         {
             if (vortexHeight > -24.0f)
             {
-                MainClass.cube.ClearFrameBuffer();
-                foreach (Vertex v in vortex.vertices)
+                lock (MainClass.cube)
                 {
-                    Vertex rotVertex = Graphx3D.Rotate(v, axis.AXIS_Y, vortex.rot_y);
-                    MainClass.cube.FBWrite((byte) (4 + (rotVertex.x * 5e-6f)),
-                                           (byte) (vortexHeight + (rotVertex.y * 5e-6f)),
-                                           (byte) (4 + (rotVertex.z * 5e-6f)));
+                    MainClass.cube.ClearFrameBuffer();
+                    foreach (Vertex v in vortex.vertices)
+                    {
+                        Vertex rotVertex = Graphx3D.Rotate(v, axis.AXIS_Y, vortex.rot_y);
+                        MainClass.cube.FBWrite((byte) (4 + (rotVertex.x * 5e-6f)),
+                                               (byte) (vortexHeight + (rotVertex.y * 5e-6f)),
+                                               (byte) (4 + (rotVertex.z * 5e-6f)));
+                    }
+                    vortexHeight -= 0.05f;
+                    vortexSpeed += 0.05f;
+                    vortex.rot_y += vortexSpeed;
                 }
-                vortexHeight -= 0.05f;
-                vortexSpeed += 0.05f;
-                vortex.rot_y += vortexSpeed;
             }
             else
             {
@@ -206,14 +216,18 @@ namespace LeapCube
 
         void flyingFish()
         {
-            MainClass.cube.ClearFrameBuffer();
-
-            foreach (Vertex v in fish.vertices)
+            // Not around MainClass.Quit below, which waits for the tracking thread
+            lock (MainClass.cube)
             {
-                Vertex rotVertex = Graphx3D.Rotate(v, new Vertex(fish.rot_x, fish.rot_y, fish.rot_z));
-                MainClass.cube.FBWrite((byte) (fish.pos_x + (rotVertex.x * (1.5e-6f))),
-                                       (byte) (fish.pos_y + (rotVertex.y * (1.5e-6f))),
-                                       (byte) (fish.pos_z + (rotVertex.z * (1.5e-6f))));
+                MainClass.cube.ClearFrameBuffer();
+
+                foreach (Vertex v in fish.vertices)
+                {
+                    Vertex rotVertex = Graphx3D.Rotate(v, new Vertex(fish.rot_x, fish.rot_y, fish.rot_z));
+                    MainClass.cube.FBWrite((byte) (fish.pos_x + (rotVertex.x * (1.5e-6f))),
+                                           (byte) (fish.pos_y + (rotVertex.y * (1.5e-6f))),
+                                           (byte) (fish.pos_z + (rotVertex.z * (1.5e-6f))));
+                }
             }
 
             if (fish.pos_y < 16.0f)
