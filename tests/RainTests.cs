@@ -48,6 +48,7 @@ public class RainTests
         cube.serialPort.PortName = Path.Combine(Path.GetTempPath(), "no-cube");
         cube.Connect();
         Assert.StartsWith("Cube not connected. Error:", output.ToString());
+        cube.CubePushFrameBuffer();
     }
 
     [Fact]

@@ -84,7 +84,10 @@ namespace LeapCube
                     }
                 }
             }
-            serialPort.Write(dataBuff, 0, bufferpos);
+            if (serialPort.IsOpen)
+            {
+                serialPort.Write(dataBuff, 0, bufferpos);
+            }
         }
     }
 }
