@@ -27,7 +27,7 @@ namespace LeapCube
 
         public void ClearFrameBuffer()
         {
-            frameBuffer = frameBuffer = new byte[8,8];
+            frameBuffer = new byte[8,8];
         }
 
         public void WriteToFrameBuffer(byte x, byte y, byte z)
