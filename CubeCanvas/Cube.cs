@@ -60,18 +60,18 @@ namespace LeapCube{
 		public void CubePush(byte[,] data){
 			int x, y;
 			int index = 0;
-			byte[] crc = new byte[200];
-			crc[index++] = 0xFF;
-            crc[index++] = 0x00;
+			byte[] buffer = new byte[200];
+			buffer[index++] = 0xFF;
+            buffer[index++] = 0x00;
 			for (x=0;x<8;x++) {
 				for (y=0;y<8;y++) {
-					crc[index++] = data[x,y];
+					buffer[index++] = data[x,y];
 					if (data[x,y] == 0xFF) {
-                        crc[index++] = data[x, y];
+                        buffer[index++] = data[x, y];
 					}
 				}
 			}
-			serialPort.Write(crc, 0, index);
+			serialPort.Write(buffer, 0, index);
 		}
 		
 		

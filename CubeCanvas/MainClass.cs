@@ -53,18 +53,18 @@ namespace LeapCube
 		
 		void GetSerialPorts()
         {
-            string [] s = null;
+            string [] ports = null;
             int index = -1;
             string name = null;
            
-            s = System.IO.Ports.SerialPort.GetPortNames();
+            ports = System.IO.Ports.SerialPort.GetPortNames();
 
             do 
             {
                 index += 1;
-                Console.WriteLine(s[index]);
+                Console.WriteLine(ports[index]);
 
-            } while ((s[index] != name) && (index != s.GetUpperBound(0)));          
+            } while ((ports[index] != name) && (index != ports.GetUpperBound(0)));          
         }
 
 	}

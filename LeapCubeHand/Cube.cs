@@ -51,13 +51,13 @@ namespace LeapCube
         public void CubePush(byte[,] data)
         {
             int row, column;
-            int s = 0;
+            int index = 0;
 
             byte[] buffer = new byte[200];
 
             // Data packet
-            buffer[s++] = 255;    // Sync byte
-            buffer[s++] = 0;      // Default command
+            buffer[index++] = 255;    // Sync byte
+            buffer[index++] = 0;      // Default command
 
             // Iterate through the rows
             for(row = 0; row < 8; row++)
@@ -65,17 +65,17 @@ namespace LeapCube
                 // Iterate through the columns
                 for(column = 0; column < 8; column++)
                 {
-                    buffer[s++] = data[row, column];
+                    buffer[index++] = data[row, column];
 
                     // If there is a sync byte, write the duplicate byte
                     if(data[row, column] == 255)
                     {
-                        buffer[s++] = data[row, column];
+                        buffer[index++] = data[row, column];
                     }
                 }
             }
 
-            serialPort.Write(buffer, 0, s);
+            serialPort.Write(buffer, 0, index);
         }
     }
 }
