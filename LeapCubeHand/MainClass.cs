@@ -28,8 +28,6 @@ namespace LeapCube
 
             cube.Connect();
 
-            MainClass mainClass = new MainClass();
-
             LeapListener listener = new LeapListener();
             Controller controller = new Controller();
 

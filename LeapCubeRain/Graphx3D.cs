@@ -35,7 +35,6 @@ namespace LeapCube
         public static Vertex Rotate(Vertex v, Vertex rot)
         {
             Vertex vReturn;
-            vReturn = new Vertex();
             vReturn = Rotate(v, axis.AXIS_X, rot.x);
             vReturn = Rotate(vReturn, axis.AXIS_Y, rot.y);
             vReturn = Rotate(vReturn, axis.AXIS_Z, rot.z);

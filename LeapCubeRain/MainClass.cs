@@ -29,8 +29,6 @@ namespace LeapCube
             cube.serialPort.WriteTimeout = 500;
             cube.Connect();
 
-            MainClass mainClass = new MainClass();
-
             listener = new LeapListener();
             controller = new Controller();
 
